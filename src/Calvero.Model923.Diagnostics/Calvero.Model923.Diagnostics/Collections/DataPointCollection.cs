@@ -1,0 +1,14 @@
+using Calvero.Model923.Diagnostics;
+using Calvero.Model923.Diagnostics.Models;
+
+
+namespace Calvero.Model923.Diagnostics.Collections
+{
+    class DataPointCollection
+    {
+        public DataPointCollection()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using Calvero.Model923.Diagnostics.Models;
+
+namespace Calvero.Model923.Diagnostics.Models
+{
+    public interface ITagGroupRefresher
+    {
+        event EventHandler TagDataRefreshed;
+    }
+}

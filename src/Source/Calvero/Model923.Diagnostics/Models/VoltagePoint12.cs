@@ -1,0 +1,24 @@
+using System;
+using System.ComponentModel;
+
+namespace Calvero.Model923.Diagnostics.Models
+{
+    public class VoltagePoint12
+    {
+        public DateTime Date { get; set; }
+
+        [DisplayName("Volts (V)"), Description("ADC Reading"), TypeConverter(typeof(ExpandableObjectConverter))]
+        public AnalogTag voltage { get { return _voltage; } set { _voltage = value; } }
+        private AnalogTag _voltage = new AnalogTag("Voltage 12", "V");
+
+        public VoltagePoint12(double Voltage, DateTime date, AlarmSet alarms)
+        {
+            Date = date;
+            voltage.Measured = Voltage;
+            voltage.HighAlarm = alarms.HighAlarm;
+            voltage.HighWarning = alarms.HighWarning;
+            voltage.LowWarning = alarms.LowWarning;
+            voltage.LowAlarm = alarms.LowAlarm;
+        }
+    }
+}
