@@ -2100,7 +2100,7 @@ namespace Calvero.Model923.Diagnostics
 
         public void UpdateADCScalar(string val, int ch)
         {
-            Unions.FloatUnion floatUnion = new global::Calvero.Model923.Diagnostics.Utilities.Unions.FloatUnion();
+            Utilities.Unions.FloatUnion floatUnion = new global::Calvero.Model923.Diagnostics.Utilities.Unions.FloatUnion();
 
             int commandReference = 8 + ch;
 

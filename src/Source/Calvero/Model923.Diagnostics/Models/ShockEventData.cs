@@ -65,7 +65,7 @@ namespace Calvero.Model923.Diagnostics.Models
         {
             get
             {
-                return GetFloatUnionFromTags(0, 2).Value;
+                return GetFloatUnionFromTags(2, 2).Value;
             }
         }
 
