@@ -909,7 +909,7 @@ namespace Calvero.Model923.Diagnostics
             {
                 using (StreamWriter file = new StreamWriter(File.Open(filename, FileMode.Create)))
                 {
-                    file.Write(LogHeader);
+                    file.WriteLine(LogHeader);
                     file.WriteLine(reg1CSVString);
                     file.WriteLine(reg2CSVString);
                     file.WriteLine(reg3CSVString);
