@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Threading;
+using Calvero.Model923.Diagnostics.Modbus;
 using Xunit;
 
 namespace Calvero.Model923.Diagnostics.Tests
@@ -59,7 +60,7 @@ namespace Calvero.Model923.Diagnostics.Tests
         }
 
         [Fact]
-        public void ReadingsCarryTheCardsValues()
+        public void ReadingsCarryTheCardsValuesAndTheBoardsAssemblyNumberChoosesTheTemperatureFormula()
         {
             Assert.True(this._card.DRController.SerialPort.IsOpen);
             this._card.DRController.StartDataRefresh();
@@ -68,7 +69,8 @@ namespace Calvero.Model923.Diagnostics.Tests
             Assert.InRange(this._card.SensorData.Date, DateTime.Now.AddSeconds(-5), DateTime.Now.AddSeconds(5));
             Assert.Equal(569 * 0.0058, this._card.SensorData.Voltage33.voltage.Measured, 9);
             Assert.Equal("923-0101-00", this._card.BoardInfo.AssemblyNumber);
-            Assert.Equal(0x1902 * 0.0026812 - 46.5, this._card.SensorData.Temperature.temp.Measured, 9);
+            Assert.Equal("923-0101-00", this._card.SensorData.assemblyNo);
+            Assert.Equal(25.5, this._card.SensorData.Temperature.temp.Measured, 9);
             Assert.Equal(12.5, this._card.ShockEvent1Data.MaxShock.Measured);
             Assert.Equal(256u, this._card.FlashStatus.LogFileSize);
         }
@@ -191,6 +193,21 @@ namespace Calvero.Model923.Diagnostics.Tests
             timeout.Stop();
             this._card.PropertyChanged -= handler;
             Assert.StartsWith("Read Complete", this._card.FlashReadStatusMessage);
+        }
+
+        [Fact]
+        public void AfterAReconnectTheReadingsFollowTheNewControllerAndTheOldPortIsClosed()
+        {
+            this._card.DRController.StartDataRefresh();
+            DataRefreshController old = this._card.DRController;
+
+            this._card.UpdateDRController(this._line.Port, 200, 1, 115200);
+            this._card.UpdateLogIntvl("20");
+            WaitForReadings();
+
+            Assert.NotSame(old, this._card.DRController);
+            Assert.False(old.SerialPort.IsOpen);
+            Assert.Equal(20, this._card.SensorData.LogInterval);
         }
     }
 }

@@ -319,8 +319,7 @@ namespace Calvero.Model923.Diagnostics
             try
             {
                 _dRController = new DataRefreshController(portName, refreshInterval, node, DefaultTimeout, _tagGroups, baud);
-                _dRController.DataRefreshComplete += (o, s) => this.OnTagDataRefreshed();
-                _dRController.DataRefreshComplete += (o, s) => inCoolDown = false;
+                JoinDRController();
                 GUIReleaseVersion = GetVersionKey();
                 #region Initialize Board Info
 
@@ -345,8 +344,7 @@ namespace Calvero.Model923.Diagnostics
                 InitShockEventData();
                 #endregion
                 bool isOpen = _dRController.SerialPort.IsOpen;
-                _dRController.DataRefreshDisabled += (o, s) => allowLocalLog = false;
-                _dRController.DataRefreshEnabled += (o, s) => allowLocalLog = true;
+                _sensorData.TimeSyncNeeded += (o, s) => LaunchTimeSyncForm();
 
                 SensorData.UploadDefaultAlarmConfigs();
             }
@@ -364,7 +362,7 @@ namespace Calvero.Model923.Diagnostics
             set
             {
                 _dRController = value;
-                OnPropertyChanged("DataRefreshController");
+                OnPropertyChanged("DRController");
             }
         }
 
@@ -2045,7 +2043,25 @@ namespace Calvero.Model923.Diagnostics
 
         public void UpdateDRController(string sp, int refresh, int node, int baud)
         {
+            _dRController.StopDataRefresh();
+            _dRController.SerialPort.Close();
             DRController = new DataRefreshController(sp, refresh, node, DefaultTimeout, _tagGroups, baud);
+            JoinDRController();
+            _dRController.StartDataRefresh();
+        }
+
+        /// <summary>
+        /// Has the card follow its controller's refreshes: the assembly number, the card's own
+        /// TagDataRefreshed, which its models listen to, the history, and whether local logging may run.
+        /// </summary>
+        private void JoinDRController()
+        {
+            _dRController.DataRefreshComplete += (o, s) => ReportAssemblyNo();
+            _dRController.DataRefreshComplete += (o, s) => this.OnTagDataRefreshed();
+            _dRController.DataRefreshComplete += (o, s) => inCoolDown = false;
+            _dRController.DataRefreshComplete += (o, s) => SensorData.UpdateCollections();
+            _dRController.DataRefreshDisabled += (o, s) => allowLocalLog = false;
+            _dRController.DataRefreshEnabled += (o, s) => allowLocalLog = true;
         }
 
         public void UpdateLogIntvl(string logIntToBe)
@@ -2146,22 +2162,22 @@ namespace Calvero.Model923.Diagnostics
 
         private void InitBoardInfo()
         {
-            _boardInfo = new BoardInfo("Board Info", _tagGroups.Find(g => g.Description == "Board Info Registers"), this.DRController);
+            _boardInfo = new BoardInfo("Board Info", _tagGroups.Find(g => g.Description == "Board Info Registers"), this);
         }
 
         private void InitSensorInfo()
         {
-            _sensorData = new SensorData("Sensor Data", _tagGroups.Find(g => g.Description == "Sensor Data"), this.DRController);
+            _sensorData = new SensorData("Sensor Data", _tagGroups.Find(g => g.Description == "Sensor Data"), this);
         }
 
         private void InitFlashStatus()
         {
-            _flashStatus = new FlashStatus("Flash Status", _tagGroups.Find(g => g.Description == "Flash Status Registers"), this.DRController);
+            _flashStatus = new FlashStatus("Flash Status", _tagGroups.Find(g => g.Description == "Flash Status Registers"), this);
         }
 
         private void InitShockEventData()
         {
-            _shockEvent1Data = new ShockEventData("Shock Event 1 Data", _tagGroups.Find(t => t.Description == "Shock Data 1"), this.DRController);
+            _shockEvent1Data = new ShockEventData("Shock Event 1 Data", _tagGroups.Find(t => t.Description == "Shock Data 1"), this);
         }
 
         void LaunchTimeSyncForm()
