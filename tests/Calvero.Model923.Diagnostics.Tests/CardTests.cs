@@ -44,7 +44,7 @@ namespace Calvero.Model923.Diagnostics.Tests
         }
 
         [Fact]
-        public void LocalDataIsLoggedOnlyWhileRefreshIsEnabledAndInCelsius()
+        public void LocalDataIsLoggedEachIntervalOnlyWhileRefreshIsEnabledAndInCelsius()
         {
             this._card.LocalLogFileName = Path.Combine(this._directory, "local.csv");
             this._card.SensorData.DispTempFahrenheit = true;
@@ -52,9 +52,15 @@ namespace Calvero.Model923.Diagnostics.Tests
             this._card.LogLocalData();
             Assert.False(File.Exists(this._card.LocalLogFileName));
 
+            // a record at once and another a second later, until logging stops
             this._card.DRController.StartDataRefresh();
-            this._card.LogLocalData();
-            this._card.LogLocalData();
+            this._card.LocalLogInterval = 1;
+            this._card.IsLocalLogging = true;
+            Thread logging = new Thread(this._card.StartLocalDataLogging);
+            logging.Start();
+            Thread.Sleep(1500);
+            this._card.IsLocalLogging = false;
+            logging.Join();
 
             string[] lines = File.ReadAllLines(this._card.LocalLogFileName);
             Assert.Equal(4, lines.Length);

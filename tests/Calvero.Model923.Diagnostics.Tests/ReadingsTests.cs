@@ -50,6 +50,23 @@ namespace Calvero.Model923.Diagnostics.Tests
         }
 
         [Fact]
+        public void ClockOutOfSyncRaisesTimeSyncNeededOnTheFifthReading()
+        {
+            int raised = 0;
+            this._sensorData.TimeSyncNeeded += (o, e) => raised++;
+            this._sensorGroup.Set(1, 0x0101, 0x2001, 0, 0x1200);    // 1 January 2001, 12:00:00
+
+            for (int reading = 1; reading <= 5; reading++)
+            {
+                Assert.True(this._sensorData.IsTimeDifferent);
+                Assert.Equal(reading == 5 ? 1 : 0, raised);
+            }
+
+            this._sensorGroup.Set(1, Registers.Clock(DateTime.Now));
+            Assert.False(this._sensorData.IsTimeDifferent);
+        }
+
+        [Fact]
         public void TemperatureFormulaFollowsTheAssemblyNumberAndFahrenheitConvertsReadingAndLimits()
         {
             this._sensorGroup.Set(10, 0x1902);

@@ -30,6 +30,14 @@ namespace Calvero.Model923.Diagnostics.Tests
             return Enumerable.Range(0, 8).Select(i => (ushort)(chars[2 * i] << 8 | chars[2 * i + 1])).ToArray();
         }
 
+        /// <summary>The four date and time registers, 40002 to 40005, in BCD.</summary>
+        public static ushort[] Clock(DateTime time)
+        {
+            Func<int, int> bcd = v => Convert.ToInt32(v.ToString(), 16);
+            return new[] { (ushort)(bcd(time.Day) << 8 | bcd(time.Month)), (ushort)bcd(time.Year),
+                           (ushort)(bcd(time.Second) << 8 | bcd(time.Minute)), (ushort)(bcd(time.Hour) << 8) };
+        }
+
         public static void Set(this TagGroup group, int index, params ushort[] values)
         {
             for (int i = 0; i < values.Length; i++)

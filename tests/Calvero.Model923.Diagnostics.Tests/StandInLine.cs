@@ -17,22 +17,26 @@ namespace Calvero.Model923.Diagnostics.Tests
         private readonly Process _socat;
         private readonly Process _card;
 
-        public StandInLine(IDictionary<int, ushort> registers, byte[] flash)
+        /// <summary>The line alone, for a test that plays the card on CardEnd.</summary>
+        public StandInLine()
         {
             Directory.CreateDirectory(this._directory);
-            File.WriteAllLines(Path.Combine(this._directory, "registers.txt"), registers.Select(r => r.Key + " " + r.Value));
-            File.WriteAllBytes(Path.Combine(this._directory, "flash.bin"), flash);
-
             this.Port = Path.Combine(this._directory, "A");
-            string cardEnd = Path.Combine(this._directory, "B");
-            this._socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + this.Port + " pty,raw,echo=0,link=" + cardEnd) { UseShellExecute = false });
-            for (int i = 0; i < 100 && !(File.Exists(this.Port) && File.Exists(cardEnd)); i++)
+            this.CardEnd = Path.Combine(this._directory, "B");
+            this._socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + this.Port + " pty,raw,echo=0,link=" + this.CardEnd) { UseShellExecute = false });
+            for (int i = 0; i < 100 && !(File.Exists(this.Port) && File.Exists(this.CardEnd)); i++)
             {
                 Thread.Sleep(50);
             }
+        }
+
+        public StandInLine(IDictionary<int, ushort> registers, byte[] flash) : this()
+        {
+            File.WriteAllLines(Path.Combine(this._directory, "registers.txt"), registers.Select(r => r.Key + " " + r.Value));
+            File.WriteAllBytes(Path.Combine(this._directory, "flash.bin"), flash);
 
             string standIn = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Model923StandIn.exe");
-            this._card = Process.Start(new ProcessStartInfo("mono", standIn + " " + cardEnd + " registers.txt flash.bin")
+            this._card = Process.Start(new ProcessStartInfo("mono", standIn + " " + this.CardEnd + " registers.txt flash.bin")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -47,6 +51,8 @@ namespace Calvero.Model923.Diagnostics.Tests
 
         public string Port { get; private set; }
 
+        public string CardEnd { get; private set; }
+
         public string FilePath(string name)
         {
             return Path.Combine(this._directory, name);
@@ -54,7 +60,7 @@ namespace Calvero.Model923.Diagnostics.Tests
 
         public void Dispose()
         {
-            foreach (Process process in new[] { this._card, this._socat })
+            foreach (Process process in new[] { this._card, this._socat }.Where(p => p != null))
             {
                 if (!process.HasExited)
                 {
