@@ -15,6 +15,7 @@ namespace Calvero.Model923.Diagnostics
         [STAThread]
         public static void Main(string[] args)
         {
+            App app = new App();
             string portName = args.Length > 0 ? args[0] : "COM1";
             int node = args.Length > 1 ? int.Parse(args[1]) : 1;
             int refreshInterval = args.Length > 2 ? int.Parse(args[2]) : 1000;
@@ -30,7 +31,7 @@ namespace Calvero.Model923.Diagnostics
                 card.DRController.SerialPort.Close();
             };
 
-            new App().Run(window);
+            app.Run(window);
         }
     }
 }
