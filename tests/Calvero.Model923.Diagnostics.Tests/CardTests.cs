@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using Calvero.Model923.Diagnostics.Modbus;
+using Calvero.Model923.Diagnostics.Models;
 using Calvero.Model923.Diagnostics.Utilities;
 using Xunit;
 
@@ -48,6 +51,9 @@ namespace Calvero.Model923.Diagnostics.Tests
         {
             this._card.LocalLogFileName = Path.Combine(this._directory, "local.csv");
             this._card.SensorData.DispTempFahrenheit = true;
+            TagGroup sensors = (TagGroup)typeof(FormattedData).GetField("_tagGroup", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this._card.SensorData);
+            sensors.Set(16, 0x1170, 0x0001);                // 70000 rotation pulses: lower word first
+            sensors.Set(28, 2);                             // two magnets
 
             this._card.LogLocalData();
             Assert.False(File.Exists(this._card.LocalLogFileName));
@@ -70,6 +76,7 @@ namespace Calvero.Model923.Diagnostics.Tests
             Assert.Equal(52, fields.Length);
             Assert.Equal("01/01/0001", fields[0]);
             Assert.Equal("-46.5", fields[19]);
+            Assert.Equal("35000", fields[38]);
             Assert.True(this._card.SensorData.DispTempFahrenheit);
         }
 

@@ -28,5 +28,10 @@ namespace Calvero.Model923.Diagnostics.Models
         public double LowWarning { get; set; }
 
         public double LowAlarm { get; set; }
+
+        public override string ToString()
+        {
+            return this.Measured.ToString();
+        }
     }
 }
