@@ -132,7 +132,7 @@ namespace Calvero.Model923.Diagnostics
         {
             int node, refresh, baud;
             if (int.TryParse(this.ReconnectNodeBox.Text, out node) && int.TryParse(this.RefreshBox.Text, out refresh) &&
-                int.TryParse(this.ReconnectBaudBox.Text, out baud))
+                int.TryParse(this.ReconnectBaudBox.Text, out baud) && this.PortBox.Text != "" && refresh > 0 && baud > 0)
             {
                 this._card.UpdateDRController(this.PortBox.Text, refresh, node, baud);
             }
