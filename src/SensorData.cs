@@ -6,6 +6,7 @@ using Microsoft.Win32;
 using MvvmFoundation.Wpf;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -2590,50 +2591,50 @@ namespace Calvero.Model923.Diagnostics.Models
         {
             int arraypos = 0;
 
-            TemperatureAlarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++]);
-            TemperatureAlarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++]);
-            TemperatureAlarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++]);
-            TemperatureAlarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++]);
+            TemperatureAlarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            TemperatureAlarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            TemperatureAlarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            TemperatureAlarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
 
-            HumidityAlarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++]);
-            HumidityAlarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++]);
-            HumidityAlarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++]);
-            HumidityAlarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++]);
+            HumidityAlarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            HumidityAlarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            HumidityAlarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            HumidityAlarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
 
-            LightAlarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++]);
-            LightAlarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++]);
-            LightAlarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++]);
-            LightAlarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++]);
+            LightAlarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            LightAlarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            LightAlarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            LightAlarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
 
-            SpeedAlarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++]);
-            SpeedAlarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++]);
-            SpeedAlarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++]);
-            SpeedAlarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++]);
+            SpeedAlarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            SpeedAlarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            SpeedAlarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            SpeedAlarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
 
-            Voltage33Alarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++]);
-            Voltage33Alarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++]);
-            Voltage33Alarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++]);
-            Voltage33Alarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++]);
+            Voltage33Alarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            Voltage33Alarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            Voltage33Alarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            Voltage33Alarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
 
-            Voltage5Alarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++]);
-            Voltage5Alarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++]);
-            Voltage5Alarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++]);
-            Voltage5Alarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++]);
+            Voltage5Alarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            Voltage5Alarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            Voltage5Alarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            Voltage5Alarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
 
-            Voltage12Alarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++]);
-            Voltage12Alarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++]);
-            Voltage12Alarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++]);
-            Voltage12Alarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++]);
+            Voltage12Alarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            Voltage12Alarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            Voltage12Alarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            Voltage12Alarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
 
-            AccelerationAlarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++]);
-            AccelerationAlarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++]);
-            AccelerationAlarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++]);
-            AccelerationAlarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++]);
+            AccelerationAlarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            AccelerationAlarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            AccelerationAlarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            AccelerationAlarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
 
-            TCAlarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++]);
-            TCAlarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++]);
-            TCAlarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++]);
-            TCAlarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++]);
+            TCAlarms.PreviewedHighAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            TCAlarms.PreviewedHighWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            TCAlarms.PreviewedLowWarning = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
+            TCAlarms.PreviewedLowAlarm = Convert.ToDouble(alarms[arraypos++], CultureInfo.InvariantCulture);
         }
 
         public void UpdateAllAlarms()

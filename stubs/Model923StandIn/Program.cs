@@ -17,11 +17,14 @@ namespace Model923StandIn
     public class StandInCard
     {
         private const byte CardCommand = 0x41;
+        /// <summary>How long the card takes to load a page of its log, as a card does.</summary>
+        private const int PageLoadMilliseconds = 500;
         private static readonly byte[] KnownCommands = { 0x03, 0x04, 0x05, 0x08, 0x09, 0x0A, 0x0B, 0x0C, 0x0F, 0x10, 0x11, 0x12 };
 
         private readonly Dictionary<int, ushort> _registers = new Dictionary<int, ushort>();
         private byte[] _flash;
         private int _pagePosition;
+        private DateTime _pageLoaded;
         private TimeSpan _clockOffset = TimeSpan.Zero;
         private int _node = 1;
         private Stream _output;
@@ -211,6 +214,11 @@ namespace Model923StandIn
             DateTime now = DateTime.Now + this._clockOffset;
             ushort value;
 
+            if (register == 40522 && DateTime.Now >= this._pageLoaded && this._registers.TryGetValue(register, out value))
+            {
+                this._registers[register] = (ushort)(value & ~0x02);
+            }
+
             switch (register)
             {
                 case 40002: return (ushort)(Bcd(now.Day) << 8 | Bcd(now.Month));
@@ -223,7 +231,7 @@ namespace Model923StandIn
 
         /// <summary>
         /// Writes a register. Bit 0 of 40521 asks for the log from its start; bit 1 of 40522 puts the
-        /// next page (256 registers) of the log in 40523 to 40778 and is cleared.
+        /// next page (256 registers) of the log in 40523 to 40778 and is cleared once the page has loaded.
         /// </summary>
         private void Write(int register, ushort value)
         {
@@ -243,7 +251,7 @@ namespace Model923StandIn
                 }
 
                 this._pagePosition += 512;
-                this._registers[40522] = (ushort)(value & ~0x02);
+                this._pageLoaded = DateTime.Now.AddMilliseconds(PageLoadMilliseconds);
             }
         }
 

@@ -47,6 +47,12 @@ namespace Calvero.Model923.Diagnostics.Tests
         }
 
         [Fact]
+        public void CardThatCannotBeBuiltSaysWhy()
+        {
+            Assert.Throws<ArgumentException>(() => new Model923Card(Path.Combine(this._directory, "no-such-port"), 1, 0, 115200));
+        }
+
+        [Fact]
         public void LocalDataIsLoggedEachIntervalOnlyWhileRefreshIsEnabledAndInCelsius()
         {
             this._card.LocalLogFileName = Path.Combine(this._directory, "local.csv");
@@ -62,7 +68,7 @@ namespace Calvero.Model923.Diagnostics.Tests
             this._card.DRController.StartDataRefresh();
             this._card.LocalLogInterval = 1;
             this._card.IsLocalLogging = true;
-            Thread logging = new Thread(this._card.StartLocalDataLogging);
+            Thread logging = new Thread(() => Cultures.Run("de-DE", this._card.StartLocalDataLogging));
             logging.Start();
             Thread.Sleep(1500);
             this._card.IsLocalLogging = false;
@@ -89,9 +95,9 @@ namespace Calvero.Model923.Diagnostics.Tests
                 string.Concat(Enumerable.Repeat(",1", 37)) + ",NORMAL";
             this._card.LoadLogFileName = Path.Combine(this._directory, "load.csv");
             File.WriteAllText(this._card.LoadLogFileName, header + "\r\n" + row("10:00:00", "3.6", "3.2", "3.3") + "\r\n" +
-                row("10:01:00", "3.4", "3.0", "3.3") + "\r\n" + row("10:02:00", "3.4", "3.2", "3.25") + "\r\n");
+                row("10:01:00", "3.4", "3.0", "3.3") + "\r\n" + row("10:02:00", "3.4", "FAULT", "3.25") + "\r\n");
 
-            this._card.LoadLogFile();
+            Cultures.Run("de-DE", this._card.LoadLogFile);
 
             Assert.Equal("Load Complete", this._card.LoadLogStatus);
             Assert.Equal(new[] { 3.6, 3.0, 3.25 }, this._card.SensorData.VoltagePoint33Collection.Select(p => p.voltage.Measured));
@@ -99,6 +105,12 @@ namespace Calvero.Model923.Diagnostics.Tests
             Assert.Equal(3, this._card.SensorData.LPC.Count);
             Assert.Equal(2, this._card.SensorData.TC1PointCollection.Count);
             Assert.Equal(3.6, this._card.SensorData.MaxVolt33);
+
+            // the loaded file is let go: live data (a header, a blank line and a record) can be logged on to it
+            this._card.LocalLogFileName = this._card.LoadLogFileName;
+            this._card.DRController.StartDataRefresh();
+            this._card.LogLocalData();
+            Assert.Equal(4 + 3, File.ReadAllLines(this._card.LoadLogFileName).Length);
         }
 
         [Fact]

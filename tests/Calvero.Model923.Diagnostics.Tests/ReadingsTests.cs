@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using Calvero.Model923.Diagnostics.Models;
 using Calvero.Model923.Diagnostics.Modbus;
@@ -39,6 +40,9 @@ namespace Calvero.Model923.Diagnostics.Tests
             Assert.Equal(65538, this._sensorData.RPM.speed.Measured);
             Assert.Equal("34", this._sensorData.FirmwareRevision);
             Assert.Equal(ResetCause.Brownout, this._sensorData.CauseOfLastMicroprocessorReset);
+            this._sensorGroup.Set(27, 3);
+            Assert.Equal("Software", ((DescriptionAttribute)typeof(ResetCause).GetField(this._sensorData.CauseOfLastMicroprocessorReset.ToString())
+                .GetCustomAttributes(typeof(DescriptionAttribute), false)[0]).Description);
             Assert.Equal(65538u, this._sensorData.MemPointerLocation);
             Assert.Equal("00010002", this._sensorData.MemPointerLocationString);
             Assert.Equal(2.5f, this._sensorData.ADC1Scalar);
@@ -178,13 +182,18 @@ namespace Calvero.Model923.Diagnostics.Tests
             string[] lines = Properties.Resources.DefaultAlarmConfigurations.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
             SensorData defaults = new SensorData();
 
-            this._sensorData.SetPreviewedAlarms(Enumerable.Repeat("7", 36).ToArray());
-            this._sensorData.UpdateAllAlarms();
-            this._sensorData.SetPreviewedAlarms(this._sensorData.ParseLines(lines.ToList()));
-            this._sensorData.UpdateAllAlarms();
-
-            Func<SensorData, string> all = s => string.Join("|", new[] { s.TemperatureAlarms, s.HumidityAlarms, s.LightAlarms, s.SpeedAlarms,
+            Func<SensorData, string> all = s => string.Join(",", new[] { s.TemperatureAlarms, s.HumidityAlarms, s.LightAlarms, s.SpeedAlarms,
                 s.Voltage33Alarms, s.Voltage5Alarms, s.Voltage12Alarms, s.AccelerationAlarms, s.TCAlarms }.Select(a => a.AlarmString));
+
+            // read and written back as a saved configuration, also where the decimal mark is a comma
+            Cultures.Run("de-DE", () =>
+            {
+                this._sensorData.SetPreviewedAlarms(Enumerable.Repeat("7", 36).ToArray());
+                this._sensorData.UpdateAllAlarms();
+                this._sensorData.SetPreviewedAlarms(this._sensorData.ParseLines(lines.ToList()));
+                this._sensorData.UpdateAllAlarms();
+                Assert.Equal(lines[3], all(this._sensorData) + ",");
+            });
             Assert.Equal(all(defaults), all(this._sensorData));
         }
 

@@ -30,6 +30,7 @@ namespace Calvero.Model923.Diagnostics.Tests
             {
                 new byte[] { (byte)(0x30 + record), 0x45, 0x09, 0x15, 0x07, 0x26 }.CopyTo(flash, 128 * record);
             }
+            BitConverter.GetBytes(3.3f).CopyTo(flash, 128 + 6);    // the second record's 3.3 V rail maximum
 
             this._line = new StandInLine(registers, flash);
             this._card = new Model923Card(this._line.Port, 1, 200, 115200);
@@ -139,12 +140,17 @@ namespace Calvero.Model923.Diagnostics.Tests
             this._card.DRController.StartDataRefresh();
             WaitForReadings();
 
-            Assert.True(this._card.ReadInternalLog());
+            // the card takes a moment to load each page; numbers are written alike where the decimal mark is a comma
+            bool read = false;
+            Cultures.Run("de-DE", () => read = this._card.ReadInternalLog());
+            Assert.True(read);
 
             string[] lines = File.ReadAllLines(this._card.FileName);
             Assert.StartsWith("Date,Time,", lines[0]);
-            Assert.EndsWith("Card Status", lines[0]);
+            Assert.Equal(lines[0].Split(',').Length, lines[1].Split(',').Length);
+            Assert.Equal("UNKNOWN", lines[1].Split(',')[Array.IndexOf(lines[0].Split(','), "Card Status")]);
             Assert.StartsWith("15/07/2026,09:45:30,", lines[1]);
+            Assert.StartsWith("15/07/2026,09:45:31,3.3,", lines[2]);
             Assert.StartsWith("15/07/2026,09:45:33,", lines[4]);
         }
 

@@ -23,6 +23,7 @@ namespace Calvero.Model923.Diagnostics
     public class Model923Card : INotifyPropertyChanged,ITagGroupRefresher
     {
         private const string LogHeader = "Date,Time,3.3v Rail Max(V),3.3v Rail Min(V),3.3v Rail Avg(V),5.0v Rail Max(V),5.0v Rail Min(V),5.0v Rail Avg(V),12.0v Rail Max(V),12.0v Rail Min(V),12.0v Rail Avg(V),Thermocouple1 Max(degC),Thermocouple1 Min(degC),Thermocouple1 Avg(DegC),Thermocouple2 Max(degC),Thermocouple2 Min(degC),Thermocouple2 Avg(DegC),Temperature Max(degC),Temperature Min(degC),Temperature Avg(DegC),Humidity Max(%),Humidity Min(%),Humidity Avg(%),ADC1 Max(),ADC1 Min(),ADC1 Avg(),ADC2 Max(),ADC2 Min(),ADC2 Avg(),ADC3 Max(),ADC3 Min(),ADC3 Avg(),ADC4 Max(),ADC4 Min(),ADC4 Avg(),Speed Max(),Speed Min(rpm),Speed Avg(rpm),Total Rotations,Acclerometer X Max(g),Acclerometer X Min(g),Acclerometer X Avg(g),Acclerometer Y Max(g),Acclerometer Y Min(g),Acclerometer Y Avg(g),Acclerometer Z Max(g),Acclerometer Z Min(g),Acclerometer Z Avg(g),Ambient Light Max(lux),Ambient Light Min(lux),Ambient Light Avg(lux),Card Status";
+        private const string FlashLogHeader = "Date,Time,3.3v Rail Max(V),3.3v Rail Min(V),3.3v Rail Avg(V),5.0v Rail Max(V),5.0v Rail Min(V),5.0v Rail Avg(V),12.0v Rail Max(V),12.0v Rail Min(V),12.0v Rail Avg(V),Thermocouple1 Max(degC),Thermocouple1 Min(degC),Thermocouple1 Avg(DegC),Thermocouple2 Max(degC),Thermocouple2 Min(degC),Thermocouple2 Avg(DegC),ADC1 Raw(),ADC2 Raw(),ADC3 Raw(),ADC1 Max(),ADC1 Min(),ADC1 Avg(),ADC2 Max(),ADC2 Min(),ADC2 Avg(),ADC3 Max(),ADC3 Min(),ADC3 Avg(),Speed Max(),Speed Min(rpm),Speed Avg(rpm),Card Status,RPM Avg(rpm)";
         private const int DefaultRefreshInterval = 1000;
         private const string DefaultPortName = "COM1";
         private const int DefaultTimeout = 1000;
@@ -350,7 +351,13 @@ namespace Calvero.Model923.Diagnostics
             }
             catch (Exception ex)
             {
+                // a card without its controller or models cannot be used: say why at once
+                if (_shockEvent1Data == null)
+                {
+                    throw;
+                }
 
+                Console.WriteLine(ex);
             }
 
 
@@ -747,7 +754,7 @@ namespace Calvero.Model923.Diagnostics
             ITag tag = _tagGroups.Find(g => g.Description == "Flash Status Registers").Tags.ToList().Find(t => t.Description == "FW Update Ready to Load or Done");
             _dRController.RefreshTag(((ModbusTag)tag));
 
-            if(WaitFor(FlashStatus.UpdateReadyToLoadOrDone, true, timeOut, "Flash Status: UpdateReadyToLoadOrDone"))
+            if(WaitFor(() => FlashStatus.UpdateReadyToLoadOrDone, true, timeOut, "Flash Status: UpdateReadyToLoadOrDone"))
             {
                 pageNum++;
             }
@@ -780,7 +787,7 @@ namespace Calvero.Model923.Diagnostics
                 if (toRead >= numToRead)
                 {
                     // Get the page of the data from the flash
-                    if (WaitFor(FlashStatus.FWUpdatePageReadStatus, false, timeOut, "PageReadStatus"))
+                    if (WaitFor(() => FlashStatus.FWUpdatePageReadStatus, false, timeOut, "PageReadStatus"))
                     {
                         response = MBRead(startAddr, numToRead);
 
@@ -794,6 +801,11 @@ namespace Calvero.Model923.Diagnostics
                             {
                                 WritePageToFile(false, response, FileName);
                             }
+                        }
+                        else
+                        {
+                            FailFunction("Read Failed: page " + pageNum);
+                            return false;
                         }
 
                         toRead = (long)total - ((long)pageNum * (long)numToRead);
@@ -809,7 +821,7 @@ namespace Calvero.Model923.Diagnostics
                 }
                 else if ((toRead > 0) && (toRead < numToRead))
                 {
-                    if (WaitFor(FlashStatus.FWUpdatePageReadStatus, false, timeOut, "PageReadStatus"))
+                    if (WaitFor(() => FlashStatus.FWUpdatePageReadStatus, false, timeOut, "PageReadStatus"))
                     {
                         response = MBRead(startAddr, (int)toRead);
                         if (response != null)
@@ -822,6 +834,11 @@ namespace Calvero.Model923.Diagnostics
                             {
                                 WritePageToFile(false, response, FileName);
                             }
+                        }
+                        else
+                        {
+                            FailFunction("Read Failed: page " + pageNum);
+                            return false;
                         }
 
                         counted += (long)numToRead;
@@ -867,16 +884,16 @@ namespace Calvero.Model923.Diagnostics
             }
         }
 
-        private bool WaitFor(bool test, bool condition, int time, string variableName)
+        private bool WaitFor(Func<bool> test, bool condition, int time, string variableName)
         {
             DateTime timeOutTime = DateTime.Now.AddMilliseconds((double)time);
 
-            while ((test != condition) && (DateTime.Now < timeOutTime))
+            while ((test() != condition) && (DateTime.Now < timeOutTime))
             {
                 System.Console.WriteLine("Waiting for " + variableName + " to be " + condition.ToString());
             }
 
-            if (test == condition)
+            if (test() == condition)
             {
                 return true;
             }
@@ -907,7 +924,7 @@ namespace Calvero.Model923.Diagnostics
             {
                 using (StreamWriter file = new StreamWriter(File.Open(filename, FileMode.Create)))
                 {
-                    file.WriteLine(LogHeader);
+                    file.WriteLine(FlashLogHeader);
                     file.WriteLine(reg1CSVString);
                     file.WriteLine(reg2CSVString);
                     file.WriteLine(reg3CSVString);
@@ -1001,39 +1018,39 @@ namespace Calvero.Model923.Diagnostics
             string month = readBytes[i++].ToString("X2");
             string year = "20" + readBytes[i++].ToString("X2");
 
-            string maxVoltage3_3 = BitConverter.ToSingle(readBytes, i).ToString();
+            string maxVoltage3_3 = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
             i += 4;
-            string minVoltage3_3 = BitConverter.ToSingle(readBytes, i).ToString();
+            string minVoltage3_3 = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
             i += 4;
-            string avgVoltage3_3 = BitConverter.ToSingle(readBytes, i).ToString();
-            i += 4;
-
-            string maxVoltage5 = BitConverter.ToSingle(readBytes, i).ToString();
-            i += 4;
-            string minVoltage5 = BitConverter.ToSingle(readBytes, i).ToString();
-            i += 4;
-            string avgVoltage5 = BitConverter.ToSingle(readBytes, i).ToString();
+            string avgVoltage3_3 = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
             i += 4;
 
-            string maxVoltage12 = BitConverter.ToSingle(readBytes, i).ToString();
+            string maxVoltage5 = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
             i += 4;
-            string minVoltage12 = BitConverter.ToSingle(readBytes, i).ToString();
+            string minVoltage5 = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
             i += 4;
-            string avgVoltage12 = BitConverter.ToSingle(readBytes, i).ToString();
-            i += 4;
-
-            string maxTC1Temp = BitConverter.ToSingle(readBytes, i).ToString();
-            i += 4;
-            string minTC1Temp = BitConverter.ToSingle(readBytes, i).ToString();
-            i += 4;
-            string avgTC1Temp = BitConverter.ToSingle(readBytes, i).ToString();
+            string avgVoltage5 = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
             i += 4;
 
-            string maxTC2Temp = BitConverter.ToSingle(readBytes, i).ToString();
+            string maxVoltage12 = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
             i += 4;
-            string minTC2Temp = BitConverter.ToSingle(readBytes, i).ToString();
+            string minVoltage12 = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
             i += 4;
-            string avgTC2Temp = BitConverter.ToSingle(readBytes, i).ToString();
+            string avgVoltage12 = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
+            i += 4;
+
+            string maxTC1Temp = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
+            i += 4;
+            string minTC1Temp = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
+            i += 4;
+            string avgTC1Temp = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
+            i += 4;
+
+            string maxTC2Temp = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
+            i += 4;
+            string minTC2Temp = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
+            i += 4;
+            string avgTC2Temp = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
             i += 4;
 
             int rawADC1 = (readBytes[i++] << 24 | readBytes[i++] << 16 | readBytes[i++] << 8 | readBytes[i++]);
@@ -1051,11 +1068,11 @@ namespace Calvero.Model923.Diagnostics
             int avgADC2 = (readBytes[i++] << 24 | readBytes[i++] << 16 | readBytes[i++] << 8 | readBytes[i++]);
             int avgADC3 = (readBytes[i++] << 24 | readBytes[i++] << 16 | readBytes[i++] << 8 | readBytes[i++]);
 
-            string maxSpeed = BitConverter.ToSingle(readBytes, i).ToString();
+            string maxSpeed = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
             i += 4;
-            string minSpeed = BitConverter.ToSingle(readBytes, i).ToString();
+            string minSpeed = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
             i += 4;
-            string avgSpeed = BitConverter.ToSingle(readBytes, i).ToString();
+            string avgSpeed = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
             i += 4;
 
             byte status = readBytes[i++];
@@ -1066,34 +1083,34 @@ namespace Calvero.Model923.Diagnostics
             else
                 cardStatus = "UNKNOWN";
 
-            string rpmAverage = BitConverter.ToSingle(readBytes, i).ToString();
+            string rpmAverage = BitConverter.ToSingle(readBytes, i).ToString(CultureInfo.InvariantCulture);
 
             double decADC1Max = SensorData.TwosComplimentToDouble((ushort)maxADC1, 12, scalar);
-            string ADC1Max = decADC1Max.ToString();
+            string ADC1Max = decADC1Max.ToString(CultureInfo.InvariantCulture);
 
             double decADC2Max = SensorData.TwosComplimentToDouble((ushort)maxADC2, 12, scalar);
-            string ADC2Max = decADC2Max.ToString();
+            string ADC2Max = decADC2Max.ToString(CultureInfo.InvariantCulture);
 
             double decADC3Max = SensorData.TwosComplimentToDouble((ushort)maxADC3, 12, scalar);
-            string ADC3Max = decADC3Max.ToString();
+            string ADC3Max = decADC3Max.ToString(CultureInfo.InvariantCulture);
 
             double decADC1Min = SensorData.TwosComplimentToDouble((ushort)minADC1, 12, scalar);
-            string ADC1Min = decADC1Min.ToString();
+            string ADC1Min = decADC1Min.ToString(CultureInfo.InvariantCulture);
 
             double decADC2Min = SensorData.TwosComplimentToDouble((ushort)minADC2, 12, scalar);
-            string ADC2Min = decADC2Min.ToString();
+            string ADC2Min = decADC2Min.ToString(CultureInfo.InvariantCulture);
 
             double decADC3Min = SensorData.TwosComplimentToDouble((ushort)minADC3, 12, scalar);
-            string ADC3Min = decADC3Min.ToString();
+            string ADC3Min = decADC3Min.ToString(CultureInfo.InvariantCulture);
 
             double decADC1Avg = SensorData.TwosComplimentToDouble((ushort)avgADC1, 12, scalar);
-            string ADC1Avg = decADC1Avg.ToString();
+            string ADC1Avg = decADC1Avg.ToString(CultureInfo.InvariantCulture);
 
             double decADC2Avg = SensorData.TwosComplimentToDouble((ushort)avgADC2, 12, scalar);
-            string ADC2Avg = decADC2Avg.ToString();
+            string ADC2Avg = decADC2Avg.ToString(CultureInfo.InvariantCulture);
 
             double decADC3Avg = SensorData.TwosComplimentToDouble((ushort)avgADC3, 12, scalar);
-            string ADC3Avg = decADC3Avg.ToString();
+            string ADC3Avg = decADC3Avg.ToString(CultureInfo.InvariantCulture);
 
 
 
@@ -1207,6 +1224,9 @@ namespace Calvero.Model923.Diagnostics
                 if (!allowLocalLog)
                     return;
             
+                // the log is written in the invariant culture, in which LoadLogFile reads it
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
                 try
                 {
                     if (newLocalLog)
@@ -1244,6 +1264,10 @@ namespace Calvero.Model923.Diagnostics
                 catch (Exception e)
                 {
                     Console.WriteLine("Exception in Local Logging");
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
                 }
         }
 
@@ -1308,6 +1332,7 @@ namespace Calvero.Model923.Diagnostics
             StreamReader reader = new StreamReader(File.OpenRead(LoadLogFileName));
             char[] _buffer = new char[reader.BaseStream.Length];
             reader.Read(_buffer, 0, (int)(reader.BaseStream.Length));
+            reader.Close();
             string WholeFile = new string(_buffer);
 
             //split lines by comma / return
@@ -1661,31 +1686,31 @@ namespace Calvero.Model923.Diagnostics
             double[] tempMinTC2s = ConvertAllToDouble(tempMinTC2, out errors);
             rowsWithErrors = rowsWithErrors.Union(errors).ToList();
 
-            // index of each extreme value
+            // index of each extreme value; a FAULT (negative infinity) is no minimum
             int V3_3MaxSpotIndex = V3_3Maximums.ToList().IndexOf(V3_3Maximums.Max());
-            int V3_3MinSpotIndex = V3_3Minimums.ToList().IndexOf(V3_3Minimums.Min());
+            int V3_3MinSpotIndex = V3_3Minimums.ToList().IndexOf(V3_3Minimums.Where(d => d != Double.NegativeInfinity).DefaultIfEmpty().Min());
             int V12MaxSpotIndex = V12Maximums.ToList().IndexOf(V12Maximums.Max());
-            int V12MinSpotIndex = V12Minimums.ToList().IndexOf(V12Minimums.Min());
+            int V12MinSpotIndex = V12Minimums.ToList().IndexOf(V12Minimums.Where(d => d != Double.NegativeInfinity).DefaultIfEmpty().Min());
             int humMaxSpotIndex = humMaximums.ToList().IndexOf(humMaximums.Max());
-            int humMinSpotIndex = humMinimums.ToList().IndexOf(humMinimums.Min());
+            int humMinSpotIndex = humMinimums.ToList().IndexOf(humMinimums.Where(d => d != Double.NegativeInfinity).DefaultIfEmpty().Min());
             int tempMaxSpotIndex = tempMaximums.ToList().IndexOf(tempMaximums.Max());
-            int tempMinSpotIndex = tempMinimums.ToList().IndexOf(tempMinimums.Min());
+            int tempMinSpotIndex = tempMinimums.ToList().IndexOf(tempMinimums.Where(d => d != Double.NegativeInfinity).DefaultIfEmpty().Min());
             int speedMaxSpotIndex = speedMaximums.ToList().IndexOf(speedMaximums.Max());
-            int speedMinSpotIndex = speedMinimums.ToList().IndexOf(speedMinimums.Min());
+            int speedMinSpotIndex = speedMinimums.ToList().IndexOf(speedMinimums.Where(d => d != Double.NegativeInfinity).DefaultIfEmpty().Min());
             int accelXMaxSpotIndex = accelXMaximums.ToList().IndexOf(accelXMaximums.Max());
-            int accelXMinSpotIndex = accelXMinimums.ToList().IndexOf(accelXMinimums.Min());
+            int accelXMinSpotIndex = accelXMinimums.ToList().IndexOf(accelXMinimums.Where(d => d != Double.NegativeInfinity).DefaultIfEmpty().Min());
             int accelYMaxSpotIndex = accelYMaximums.ToList().IndexOf(accelYMaximums.Max());
-            int accelYMinSpotIndex = accelYMinimums.ToList().IndexOf(accelYMinimums.Min());
+            int accelYMinSpotIndex = accelYMinimums.ToList().IndexOf(accelYMinimums.Where(d => d != Double.NegativeInfinity).DefaultIfEmpty().Min());
             int accelZMaxSpotIndex = accelZMaximums.ToList().IndexOf(accelZMaximums.Max());
-            int accelZMinSpotIndex = accelZMinimums.ToList().IndexOf(accelZMinimums.Min());
+            int accelZMinSpotIndex = accelZMinimums.ToList().IndexOf(accelZMinimums.Where(d => d != Double.NegativeInfinity).DefaultIfEmpty().Min());
             int lightMaxSpotIndex = lightMaximums.ToList().IndexOf(lightMaximums.Max());
-            int lightMinSpotIndex = lightMinimums.ToList().IndexOf(lightMinimums.Min());
+            int lightMinSpotIndex = lightMinimums.ToList().IndexOf(lightMinimums.Where(d => d != Double.NegativeInfinity).DefaultIfEmpty().Min());
             int V5MaxSpotIndex = V5Maximums.ToList().IndexOf(V5Maximums.Max());
-            int V5MinSpotIndex = V5Minimums.ToList().IndexOf(V5Minimums.Min());
+            int V5MinSpotIndex = V5Minimums.ToList().IndexOf(V5Minimums.Where(d => d != Double.NegativeInfinity).DefaultIfEmpty().Min());
             int tempMaxTC1SpotIndex = tempMaxTC1s.ToList().IndexOf(tempMaxTC1s.Max());
-            int tempMinTC1SpotIndex = tempMinTC1s.ToList().IndexOf(tempMinTC1s.Min());
+            int tempMinTC1SpotIndex = tempMinTC1s.ToList().IndexOf(tempMinTC1s.Where(d => d != Double.NegativeInfinity).DefaultIfEmpty().Min());
             int tempMaxTC2SpotIndex = tempMaxTC2s.ToList().IndexOf(tempMaxTC2s.Max());
-            int tempMinTC2SpotIndex = tempMinTC2s.ToList().IndexOf(tempMinTC2s.Min());
+            int tempMinTC2SpotIndex = tempMinTC2s.ToList().IndexOf(tempMinTC2s.Where(d => d != Double.NegativeInfinity).DefaultIfEmpty().Min());
 
             // Add data to collections
             List<VoltagePoint33> v33Points = new List<VoltagePoint33>();
@@ -1993,7 +2018,7 @@ namespace Calvero.Model923.Diagnostics
                 {
                     d[i] = Double.NegativeInfinity;
                 }
-                else if (Double.TryParse(sArray[i], out parsingHead))
+                else if (Double.TryParse(sArray[i], NumberStyles.Float, CultureInfo.InvariantCulture, out parsingHead))
                     d[i] = parsingHead;
                 else
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 
 namespace Calvero.Model923.Diagnostics.Models
 {
@@ -129,11 +130,16 @@ namespace Calvero.Model923.Diagnostics.Models
         }
 
         /// <summary>
-        /// Gets the limits in force as "HA,HW,LW,LA", as an alarm configuration file holds them.
+        /// Gets the limits in force as "HA,HW,LW,LA", as an alarm configuration file holds them
+        /// (in the invariant culture, in which SensorData.SetPreviewedAlarms reads them).
         /// </summary>
         public string AlarmString
         {
-            get { return this.HighAlarm + "," + this.HighWarning + "," + this.LowWarning + "," + this.LowAlarm; }
+            get
+            {
+                return this.HighAlarm.ToString(CultureInfo.InvariantCulture) + "," + this.HighWarning.ToString(CultureInfo.InvariantCulture) + "," +
+                    this.LowWarning.ToString(CultureInfo.InvariantCulture) + "," + this.LowAlarm.ToString(CultureInfo.InvariantCulture);
+            }
         }
 
         #endregion

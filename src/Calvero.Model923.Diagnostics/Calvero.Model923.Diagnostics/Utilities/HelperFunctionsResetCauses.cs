@@ -10,7 +10,7 @@ namespace Calvero.Model923.Diagnostics.Utilities
         [Description("Watchdog")]
         Watchdog = 0x2,
 
-        [Description("Power-up")]
+        [Description("Software")]
         Software = 0x3,
 
         [Description("User (NRST pin)")]

@@ -63,6 +63,7 @@ namespace Calvero.Model923.Diagnostics.Models
         public static MessageBoxResult ShowBox(string message)
         {
             newMessageBox = new TimeoutMessageBox();
+            response = MessageBoxResult.No;     // closed without an answer: No, as when it times out
             newMessageBox.label1.Text = message;
             newMessageBox.label1.ForeColor = Color.FromArgb(161, 191, 34);
             newMessageBox.ShowDialog();
@@ -71,6 +72,7 @@ namespace Calvero.Model923.Diagnostics.Models
         public static MessageBoxResult ShowBox(string message, string caption)
         {
             newMessageBox = new TimeoutMessageBox();
+            response = MessageBoxResult.No;     // closed without an answer: No, as when it times out
             newMessageBox.Text = caption;
             newMessageBox.label1.Text = message;
             newMessageBox.ShowDialog();
