@@ -102,7 +102,7 @@ namespace Calvero.Model923.Diagnostics.Tests
             Assert.Equal("Load Complete", this._card.LoadLogStatus);
             Assert.Equal(new[] { 3.6, 3.0, 3.25 }, this._card.SensorData.VoltagePoint33Collection.Select(p => p.voltage.Measured));
             Assert.Equal(new DateTime(2026, 7, 15, 10, 1, 0), this._card.SensorData.VoltagePoint33Collection[1].Date);
-            Assert.Equal(3, this._card.SensorData.LPC.Count);
+            Assert.Equal(3, this._card.SensorData.LightPointCollection.Count);
             Assert.Equal(2, this._card.SensorData.TC1PointCollection.Count);
             Assert.Equal(3.6, this._card.SensorData.MaxVolt33);
 

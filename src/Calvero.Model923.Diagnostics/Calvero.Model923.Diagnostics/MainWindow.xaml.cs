@@ -22,7 +22,7 @@ namespace Calvero.Model923.Diagnostics
             // the history is held in fields, which a binding cannot reach
             this.TemperatureHistory.ItemsSource = card.SensorData.TemperaturePointCollection;
             this.HumidityHistory.ItemsSource = card.SensorData.HumidityPointCollection;
-            this.LightHistory.ItemsSource = card.SensorData.LPC;
+            this.LightHistory.ItemsSource = card.SensorData.LightPointCollection;
             this.Volt33History.ItemsSource = card.SensorData.VoltagePoint33Collection;
             this.Volt5History.ItemsSource = card.SensorData.VoltagePoint5Collection;
             this.Volt12History.ItemsSource = card.SensorData.VoltagePoint12Collection;

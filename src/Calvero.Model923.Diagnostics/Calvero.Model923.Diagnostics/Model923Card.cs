@@ -1929,7 +1929,7 @@ namespace Calvero.Model923.Diagnostics
                 }
 
             }
-            SensorData.LPC.AddRange(lightPoints.Take(20000));
+            SensorData.LightPointCollection.AddRange(lightPoints.Take(20000));
 
 
             List<VoltagePoint5> v5points = new List<VoltagePoint5>();

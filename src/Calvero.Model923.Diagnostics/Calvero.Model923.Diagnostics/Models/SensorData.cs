@@ -835,9 +835,9 @@ namespace Calvero.Model923.Diagnostics.Models
             {
                 try
                 {
-                    if (LPC.Count > 0)
+                    if (LightPointCollection.Count > 0)
                     {
-                        double cur = LPC.Max(m => m.light.Measured);
+                        double cur = LightPointCollection.Max(m => m.light.Measured);
 
                         if (cur > _maxLight)
                             _maxLight = cur;
@@ -857,9 +857,9 @@ namespace Calvero.Model923.Diagnostics.Models
             {
                 try
                 {
-                    if (LPC.Count > 0)
+                    if (LightPointCollection.Count > 0)
                     {
-                        double cur = LPC.Min(m => m.light.Measured);
+                        double cur = LightPointCollection.Min(m => m.light.Measured);
 
                         if (cur < _minLight)
                             _minLight = cur;
@@ -2172,7 +2172,7 @@ namespace Calvero.Model923.Diagnostics.Models
             {
                 this._dispatcher.Invoke(new Action(() =>
                 {
-                    LPC.Add(Light);
+                    LightPointCollection.Add(Light);
                 }));
 
                 this._dispatcher.Invoke(new Action(() =>
@@ -2275,11 +2275,11 @@ namespace Calvero.Model923.Diagnostics.Models
                 FirstRefresh = false;
 
             }
-            if (LPC.Count > 1000)
+            if (LightPointCollection.Count > 1000)
             {
                 this._dispatcher.Invoke(new Action(() =>
                 {
-                    LPC.RemoveAt(0);
+                    LightPointCollection.RemoveAt(0);
                 }));
             }
             if (TemperaturePointCollection.Count > 1000)
@@ -2652,7 +2652,7 @@ namespace Calvero.Model923.Diagnostics.Models
 
         public void ClearCollections()
         {
-            this.LPC.Clear();
+            this.LightPointCollection.Clear();
             this.TemperaturePointCollection.Clear();
             this.SpeedPointCollection.Clear();
             this.HumidityPointCollection.Clear();
@@ -2666,7 +2666,7 @@ namespace Calvero.Model923.Diagnostics.Models
             this.TC2PointCollection.Clear();
         }
 
-        public RangedObservableCollection<LightPoint> LPC = new RangedObservableCollection<LightPoint>();
+        public RangedObservableCollection<LightPoint> LightPointCollection = new RangedObservableCollection<LightPoint>();
         public RangedObservableCollection<TemperaturePoint> TemperaturePointCollection = new RangedObservableCollection<TemperaturePoint>();
         public RangedObservableCollection<SpeedPoint> SpeedPointCollection = new RangedObservableCollection<SpeedPoint>();
         public RangedObservableCollection<HumidityPoint> HumidityPointCollection = new RangedObservableCollection<HumidityPoint>();
@@ -2764,7 +2764,7 @@ namespace Calvero.Model923.Diagnostics.Models
             {
                 if (_lightData == null)
                 {
-                    LightPointCollection pointCollection = new LightPointCollection(LPC);
+                    LightPointCollection pointCollection = new LightPointCollection(LightPointCollection);
                     pointCollection.SetXMapping(x => x.Date.Ticks);
                     pointCollection.SetYMapping(y => y.light.Measured);
                     _lightData = pointCollection;
