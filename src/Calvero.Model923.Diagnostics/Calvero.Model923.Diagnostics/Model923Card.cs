@@ -344,7 +344,6 @@ namespace Calvero.Model923.Diagnostics
 
                 InitShockEventData();
                 #endregion
-                bool isOpen = _dRController.SerialPort.IsOpen;
                 _sensorData.TimeSyncNeeded += (o, s) => LaunchTimeSyncForm();
 
                 SensorData.UploadDefaultAlarmConfigs();

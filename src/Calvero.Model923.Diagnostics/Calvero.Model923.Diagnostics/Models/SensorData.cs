@@ -480,7 +480,6 @@ namespace Calvero.Model923.Diagnostics.Models
         {
             get
             {
-                var date = Date;
                 if (Date < CPUDate.AddMinutes(-1) || Date > CPUDate.AddMinutes(1))
                 {
                     if (outSyncCounter > 3)
@@ -1586,10 +1585,6 @@ namespace Calvero.Model923.Diagnostics.Models
             get
             {
                 int index = 48;
-                double unitless = GetDoubleFromTags(index, 1, 2);
-                float scalar = GetFloatFromTags(index + 1, 2);
-                double measured_value = unitless*scalar;
-
                 return new AnalogTag("ADC3", "")
                 {
                     HighAlarm = uint.MaxValue,
@@ -1606,10 +1601,6 @@ namespace Calvero.Model923.Diagnostics.Models
             get
             {
                 int index = 51;
-                double unitless = GetDoubleFromTags(index, 1, 2);
-                float scalar = GetFloatFromTags(index + 1, 2);
-                double measured_value = unitless * scalar;
-
                 return new AnalogTag("ADC4", "")
                 {
                     HighAlarm = uint.MaxValue,
