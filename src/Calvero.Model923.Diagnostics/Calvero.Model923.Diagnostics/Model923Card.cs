@@ -727,7 +727,7 @@ namespace Calvero.Model923.Diagnostics
         {
             FlashReadStatusMessage = "";
             int timeOut = 5000;
-            long total = (long)this.FlashStatus.LogFileSize;
+            long total = this.FlashStatus.LogFileSize;
             int pageNum = 0;
             int startAddr = 40523;
             int numToRead = 256;
@@ -735,9 +735,9 @@ namespace Calvero.Model923.Diagnostics
 
             this.timeoutFlag = false;
 
-            long remainder = (long)numToRead - (long)(total % numToRead);
-            long totalBlocks = ((long)total + (long)remainder) / (long)numToRead;
-            long toRead = (long)total - ((long)pageNum * (long)numToRead);
+            long remainder = numToRead - (total % numToRead);
+            long totalBlocks = (total + remainder) / numToRead;
+            long toRead = total - ((long)pageNum * numToRead);
             long counted = 0;
 
             InitTimeoutTimer();
@@ -807,8 +807,8 @@ namespace Calvero.Model923.Diagnostics
                             return false;
                         }
 
-                        toRead = (long)total - ((long)pageNum * (long)numToRead);
-                        counted += (long)numToRead;
+                        toRead = total - ((long)pageNum * numToRead);
+                        counted += numToRead;
 
                         pageNum++;
                     }
@@ -840,7 +840,7 @@ namespace Calvero.Model923.Diagnostics
                             return false;
                         }
 
-                        counted += (long)numToRead;
+                        counted += numToRead;
 
                         pageNum++;
                     }
@@ -859,7 +859,7 @@ namespace Calvero.Model923.Diagnostics
         {
             int chunkSize = 50;
             int remainder = numToRead % chunkSize;
-            double numberOfBlocks = Math.Floor(((double)numToRead / (double)chunkSize));
+            double numberOfBlocks = Math.Floor((double)numToRead / chunkSize);
             byte[] returnData = new byte[numToRead * 2];
 
             try
@@ -885,7 +885,7 @@ namespace Calvero.Model923.Diagnostics
 
         private bool WaitFor(Func<bool> test, bool condition, int time, string variableName)
         {
-            DateTime timeOutTime = DateTime.Now.AddMilliseconds((double)time);
+            DateTime timeOutTime = DateTime.Now.AddMilliseconds(time);
 
             while ((test() != condition) && (DateTime.Now < timeOutTime))
             {
@@ -1118,7 +1118,7 @@ namespace Calvero.Model923.Diagnostics
 
         public void Delay(int time)
         {
-            DateTime delayOver = System.DateTime.Now.AddMilliseconds((double)time);
+            DateTime delayOver = System.DateTime.Now.AddMilliseconds(time);
 
             while (System.DateTime.Now < delayOver)
             {
@@ -2042,10 +2042,10 @@ namespace Calvero.Model923.Diagnostics
             _dRController.PauseDataRefresh();
 
             int[] date = new int[2] { 
-                (int)(printIntAsHex(SensorData.CPUDate.Day) << 8 | printIntAsHex(SensorData.CPUDate.Month)), 
+                printIntAsHex(SensorData.CPUDate.Day) << 8 | printIntAsHex(SensorData.CPUDate.Month), 
                 printIntAsHex(SensorData.CPUDate.Year - 2000) };
             int[] time = new int[2] { 
-                (int)(printIntAsHex(SensorData.CPUDate.Second) << 8 | printIntAsHex(SensorData.CPUDate.Minute)), 
+                printIntAsHex(SensorData.CPUDate.Second) << 8 | printIntAsHex(SensorData.CPUDate.Minute), 
                 printIntAsHex(SensorData.CPUDate.Hour) };
 
             _dRController.RTUCommand(0x03, date);

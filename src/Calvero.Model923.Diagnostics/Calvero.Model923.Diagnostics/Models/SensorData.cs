@@ -345,7 +345,7 @@ namespace Calvero.Model923.Diagnostics.Models
                 try
                 {
                     // Each log takes 256 bytes, divide RemainingBytes by 256 and multiply by the log interval to get the remaining minutes.
-                    return (double)(this.RemainingBytes / 256) * (double)LogInterval;
+                    return (double)(this.RemainingBytes / 256) * LogInterval;
                 }
                 catch (Exception)
                 {
